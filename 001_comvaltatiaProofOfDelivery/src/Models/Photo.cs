@@ -101,6 +101,18 @@ namespace com.valtatia.ProofOfDelivery.Models
             set { if (!StructuralComparisons.StructuralEqualityComparer.Equals(m_abytImageData, value)) { m_abytImageData = value; MarkDirty(); OnFieldChange(nameof(ImageData)); } }
         }
 
+        public string InvoiceNumber
+        {
+            get { return m_strInvoiceNumber; }
+            set { if (!string.Equals(m_strInvoiceNumber, value)) { m_strInvoiceNumber = value; MarkDirty(); OnFieldChange(nameof(InvoiceNumber)); } }
+        }
+
+        public string CompanyName
+        {
+            get { return m_strCompanyName; }
+            set { if (!string.Equals(m_strCompanyName, value)) { m_strCompanyName = value; MarkDirty(); OnFieldChange(nameof(CompanyName)); } }
+        }
+
         //=======================================================
         //Public Overrides
         //======================
@@ -131,5 +143,7 @@ namespace com.valtatia.ProofOfDelivery.Models
         private decimal m_decLatitude;
         private decimal m_decLongitude;
         private byte[] m_abytImageData;
+        private string m_strInvoiceNumber;
+        private string m_strCompanyName;
     }
 }

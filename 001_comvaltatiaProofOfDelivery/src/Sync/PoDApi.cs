@@ -20,7 +20,8 @@ namespace com.valtatia.ProofOfDelivery.Sync
     internal static class PoDApi
     {
         /// <summary>
-        /// Proof of Delivery server address.
+        /// Proof of Delivery server address, unless the environment variable POD_API_URL names
+        /// another.
         /// </summary>
         private const string API_URL = @"https://pod-server.example/API/MobileApiJson.ashx";
 
@@ -751,7 +752,7 @@ namespace com.valtatia.ProofOfDelivery.Sync
 
             byte[] abytResponse;
 
-            var uriBase = new Uri(API_URL);
+            var uriBase = new Uri(Environment.GetEnvironmentVariable("POD_API_URL") ?? API_URL);
             var httpclient = new HttpClient() { BaseAddress = uriBase };
             httpclient.DefaultRequestHeaders.Accept.Add(
                 new MediaTypeWithQualityHeaderValue("application/json"));

@@ -245,7 +245,7 @@ namespace com.valtatia.ProofOfDelivery.Sync
                     if (m_dtLastGpsSampleUTC + TimeSpan.FromSeconds(Config.GpsSampleInterval) <= DateTime.UtcNow)
                     {
                         // Get GPS co-ordinates from the device.
-                        GpsCoords gcCoords = Gps.GetGpsCoords();
+                        GpsCoords gcCoords = Droid.GpsManager.GetLocation();
 
                         // Increment the last sample time.
                         m_dtLastGpsSampleUTC += TimeSpan.FromSeconds(Config.GpsSampleInterval);
@@ -706,6 +706,12 @@ namespace com.valtatia.ProofOfDelivery.Sync
                         }
                     }
                 }
+
+                // Remove from database
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    PodDatabase.ReturnedItems.RemoveAll(lstCompleted);
+                });
             }
             catch (Exception)
             {

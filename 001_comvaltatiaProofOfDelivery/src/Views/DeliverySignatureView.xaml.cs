@@ -47,12 +47,12 @@ namespace com.valtatia.ProofOfDelivery.Views
             //Get size of the bounding box for the drawn signature
             Rectangle boundingBox = GetSignatureBounds();
 
-            //Provide a 5 pixel margin around the bounding box
-            boundingBox = boundingBox.Inflate(5, 5);
-
             //Make sure the signature is valid. Width and height should be > 0.
             if (boundingBox.Width > 0 && boundingBox.Height > 0)
             {
+                //Provide a 5 pixel margin around the bounding box
+                boundingBox = boundingBox.Inflate(5, 5);
+
                 //Calculate scale factor
                 //Maintaing aspect ratio
                 //Center the image

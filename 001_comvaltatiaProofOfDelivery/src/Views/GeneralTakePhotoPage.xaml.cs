@@ -25,7 +25,11 @@ namespace com.valtatia.ProofOfDelivery.Views
 
         async void cpCamera_PhotoCaptured(object sender, CustomControls.CameraPage.PhotoCapturedEventArgs e)
         {
-            Database.PodDatabase.Photos.Add(new Photo(AppGlobals.Employee.EmployeeID, AppGlobals.Vehicle.VehicleID, Gps.GetGpsCoords(), e.Photo));
+            Database.PodDatabase.Photos.Add(new Photo(AppGlobals.Employee.EmployeeID, AppGlobals.Vehicle.VehicleID, Droid.GpsManager.GetLocation(), e.Photo)
+            {
+                InvoiceNumber = txtInvoice.Text,
+                CompanyName = txtCompany.Text
+            });
 
             // Save first, then trigger the upload, so the new photo row already exists when
             // syncing starts.

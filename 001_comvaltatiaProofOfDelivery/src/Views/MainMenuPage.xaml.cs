@@ -1,5 +1,5 @@
 using System;
-using com.valtatia.ProofOfDelivery.Model;
+using com.valtatia.ProofOfDelivery.Models;
 using com.valtatia.ProofOfDelivery.Sync;
 using com.valtatia.ProofOfDelivery.ViewModels;
 using Xamarin.Essentials;

@@ -30,7 +30,7 @@ namespace com.valtatia.ProofOfDelivery.Views {
 		}
 		async void cpCamera_PhotoCaptured (object sender, CustomControls.CameraPage.PhotoCapturedEventArgs e) {
 			// Each photo is tagged with the location read when it arrives.
-			m_riReturn.ReturnedItemPhotos.Add (new ReturnedItemPhoto (e.Photo, Gps.GetGpsCoords ()));
+			m_riReturn.ReturnedItemPhotos.Add (new ReturnedItemPhoto (e.Photo, Droid.GpsManager.GetLocation ()));
 			await Nav.Back ( );
 		}
 		async void butNext_Clicked (System.Object sender, System.EventArgs e) {

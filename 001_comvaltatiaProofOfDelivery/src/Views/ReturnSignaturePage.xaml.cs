@@ -68,10 +68,10 @@ namespace com.valtatia.ProofOfDelivery.Views
             byte[] baSig = null;
             IEnumerable<IEnumerable<Xamarin.Forms.Point>> strokes = spvSignature.Strokes;
             Rectangle rSigBounds = GetSignatureBounds();
-            // This adds a 5-unit margin on every side before scaling.
-            rSigBounds = rSigBounds.Inflate(5, 5);
             if (rSigBounds.Width > 0 && rSigBounds.Height > 0)
             {
+                // This adds a 5-unit margin on every side before scaling.
+                rSigBounds = rSigBounds.Inflate(5, 5);
                 // The smaller of the two ratios keeps the whole signature inside the target, and
                 // the offsets centre it. For example, 200x100 bounds give min(2.32, 1.96) = 1.96,
                 // so 392 wide and an x offset of (464-392)/2 = 36.

@@ -1,0 +1,155 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using Android.Stub;
+using Xamarin.Forms;
+using Xunit;
+using com.valtatia.ProofOfDelivery;
+using com.valtatia.ProofOfDelivery.CustomControls;
+using com.valtatia.ProofOfDelivery.Database;
+using com.valtatia.ProofOfDelivery.Droid;
+using com.valtatia.ProofOfDelivery.Models;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ProofOfDelivery.Tests
+{
+    /// <summary>
+    /// Uses the app as a driver does, on the Android stand-in: launches MainActivity, reads the
+    /// page on screen and taps, types and picks on the main thread.
+    /// </summary>
+    internal static class Driver
+    {
+        public static readonly string DataHome = Path.Combine(Path.GetTempPath(), "pod-tests-" + Guid.NewGuid().ToString("N"));
+        private static bool ms_blnLaunched;
+
+        /// <summary>
+        /// The app keeps its data under a temporary XDG_DATA_HOME and talks to no server until a
+        /// test starts one.
+        /// </summary>
+        [ModuleInitializer]
+        internal static void Initialize()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataHome);
+            Environment.SetEnvironmentVariable("POD_API_URL", "http://127.0.0.1:9/API/MobileApiJson.ashx");
+        }
+
+        public static Page Screen => Handset.Screen;
+
+        public static MainActivity Launch()
+        {
+            ms_blnLaunched = true;
+            return Handset.Launch<MainActivity>("com.valtatia.ProofOfDelivery");
+        }
+
+        /// <summary>
+        /// The running app with an empty database, no device settings and nobody signed in.
+        /// </summary>
+        public static void Fresh()
+        {
+            if (!ms_blnLaunched)
+                Launch();
+            OnMain(() =>
+            {
+                PodDatabase.ResetDatabase();
+                Config.ApiKey = null;
+                Config.ApiPassword = null;
+                Config.ContractorMode = false;
+                Config.SettingsPasswordHash = null;
+                AppGlobals.LogOut();
+            });
+        }
+
+        public static void OnMain(Action aWork) => Handset.OnMain(aWork);
+
+        public static T OnMain<T>(Func<T> fnWork) => Handset.OnMain(fnWork);
+
+        public static void WaitFor(Func<bool> fnDone, int intSeconds = 15)
+        {
+            DateTime dtEnd = DateTime.UtcNow.AddSeconds(intSeconds);
+            while (!OnMain(fnDone))
+            {
+                Assert.True(DateTime.UtcNow < dtEnd, "timed out; on screen: " + OnMain(() => Screen?.Title));
+                Thread.Sleep(50);
+            }
+        }
+
+        public static T WaitForScreen<T>() where T : Page
+        {
+            WaitFor(() => Screen is T);
+            return (T)Screen;
+        }
+
+        public static T Named<T>(string strName) where T : Element => OnMain(() => Screen.FindByName<T>(strName));
+
+        public static Button ButtonWithText(string strText) =>
+            OnMain(() => ((IElementController)Screen).Descendants().OfType<Button>().Single(b => b.Text == strText));
+
+        /// <summary>
+        /// Taps the button, which must be enabled, as a finger would.
+        /// </summary>
+        public static void Tap(Button butButton)
+        {
+            OnMain(() =>
+            {
+                Assert.True(butButton.IsEnabled, butButton.Text + " is disabled");
+                butButton.SendClicked();
+            });
+        }
+
+        public static void Tap(string strButtonText) => Tap(ButtonWithText(strButtonText));
+
+        public static void Type(Entry txtEntry, string strText) => OnMain(() => txtEntry.Text = strText);
+
+        public static void TapItem(ListView lvList, Func<object, bool> fnItem)
+        {
+            OnMain(() =>
+            {
+                object objItem = lvList.ItemsSource.Cast<object>().First(fnItem);
+                lvList.NotifyRowTapped(lvList.ItemsSource.Cast<object>().ToList().IndexOf(objItem), null);
+            });
+        }
+
+        /// <summary>
+        /// Taps an entry of the flyout menu.
+        /// </summary>
+        public static void TapMenu(string strText)
+        {
+            OnMain(() =>
+            {
+                Page pMenu = ((FlyoutPage)Application.Current.MainPage).Flyout;
+                MenuButton mbButton = ((IElementController)pMenu).Descendants().OfType<MenuButton>().Single(mb => mb.Text == strText);
+                ((TapGestureRecognizer)mbButton.GestureRecognizers[0]).SendTapped(mbButton);
+            });
+        }
+
+        public static void Add<T>(Table<T> tTable, params T[] atRows) where T : TableRow<T>, new()
+        {
+            OnMain(() =>
+            {
+                foreach (T tRow in atRows)
+                    tTable.Add(tRow);
+            });
+        }
+
+        /// <summary>
+        /// Signs in an employee without a password and picks a new vehicle.
+        /// </summary>
+        public static Vehicle SignedIn()
+        {
+            Fresh();
+            Vehicle vVehicle = new Vehicle { VehicleID = 7, Name = "Van 7" };
+            Add(PodDatabase.Employees, new Employee { EmployeeID = 1, Name = "Ann", PasswordHash = new byte[0], PasswordSalt = new byte[0] });
+            Add(PodDatabase.Vehicles, vVehicle);
+            OnMain(() =>
+            {
+                AppGlobals.LogIn(PodDatabase.Employees[0]);
+                AppGlobals.SetVehicle(vVehicle);
+                Nav.AsRoot(new com.valtatia.ProofOfDelivery.Views.MainMenuPage());
+            });
+            return vVehicle;
+        }
+    }
+}
