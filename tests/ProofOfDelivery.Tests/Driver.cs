@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -11,6 +12,7 @@ using com.valtatia.ProofOfDelivery.CustomControls;
 using com.valtatia.ProofOfDelivery.Database;
 using com.valtatia.ProofOfDelivery.Droid;
 using com.valtatia.ProofOfDelivery.Models;
+using com.valtatia.ProofOfDelivery.Sync;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -74,6 +76,33 @@ namespace ProofOfDelivery.Tests
                 Assert.True(DateTime.UtcNow < dtEnd, "timed out; on screen: " + OnMain(() => Screen?.Title));
                 Thread.Sleep(50);
             }
+        }
+
+        /// <summary>
+        /// Asks for a download sync once the sync thread is idle and waits until it has run to its
+        /// end. The stages it went through are returned.
+        /// </summary>
+        public static List<SyncManager.SyncStage> RunSync(Action aTrigger)
+        {
+            List<SyncManager.SyncStage> lstStages = new List<SyncManager.SyncStage>();
+            SyncManager.SyncStageChangedEventHandler ehStage = ssStage => { lock (lstStages) lstStages.Add(ssStage); };
+
+            WaitFor(() => SyncManager.CurrentStage == SyncManager.SyncStage.Idle);
+            SyncManager.SyncStageChanged += ehStage;
+            try
+            {
+                aTrigger();
+                WaitFor(() =>
+                {
+                    lock (lstStages)
+                        return lstStages.Contains(SyncManager.SyncStage.DownloadingDeviceSettings) && lstStages.Last() == SyncManager.SyncStage.Idle;
+                }, 30);
+            }
+            finally
+            {
+                SyncManager.SyncStageChanged -= ehStage;
+            }
+            return lstStages;
         }
 
         public static T WaitForScreen<T>() where T : Page

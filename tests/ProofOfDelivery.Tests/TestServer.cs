@@ -16,7 +16,7 @@ namespace ProofOfDelivery.Tests
     {
         public JObject Data { get; } = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "sample-data.json")));
         public Server Server { get; private set; }
-        private readonly string m_strDataFile = Path.Combine(Driver.DataHome, "server-" + Guid.NewGuid().ToString("N") + ".json");
+        private readonly string m_strDataFile = Path.Combine(Path.GetTempPath(), "pod-server-" + Guid.NewGuid().ToString("N") + ".json");
 
         public JObject Device => (JObject)Data["Devices"][0];
 
