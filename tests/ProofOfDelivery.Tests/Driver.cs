@@ -1,7 +1,9 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using Android.Stub;
@@ -40,11 +42,32 @@ namespace ProofOfDelivery.Tests
 
         public static Page Screen => Handset.Screen;
 
+        /// <summary>
+        /// Every page that has appeared since the app was launched, in order.
+        /// </summary>
+        public static List<Page> Appeared { get; } = new List<Page>();
+
+        /// <summary>
+        /// Starts the app as a new process would: the Android head's static state is new.
+        /// </summary>
         public static MainActivity Launch()
         {
             ms_blnLaunched = true;
-            return Handset.Launch<MainActivity>("com.valtatia.ProofOfDelivery");
+            foreach (Type typType in new[] { typeof(MainActivity), typeof(GpsManager), typeof(PermCheck) })
+            {
+                foreach (FieldInfo fiField in typType.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Where(fi => !fi.IsInitOnly && !fi.IsLiteral))
+                {
+                    if (fiField.GetValue(null) is IList lstValue)
+                        lstValue.Clear();
+                    else if (fiField.FieldType != typeof(object))
+                        fiField.SetValue(null, fiField.FieldType.IsValueType ? Activator.CreateInstance(fiField.FieldType) : null);
+                }
+            }
+            MainActivity maActivity = Handset.Launch<MainActivity>("com.valtatia.ProofOfDelivery");
+            OnMain(() => Application.Current.PageAppearing += (sender, pPage) => Appeared.Add(pPage));
+            return maActivity;
         }
+
 
         /// <summary>
         /// The running app with an empty database, no device settings and nobody signed in.
