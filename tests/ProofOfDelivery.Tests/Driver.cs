@@ -136,6 +136,11 @@ namespace ProofOfDelivery.Tests
 
         public static T Named<T>(string strName) where T : Element => OnMain(() => Screen.FindByName<T>(strName));
 
+        /// <summary>
+        /// The texts of the labels on screen.
+        /// </summary>
+        public static string[] Texts() => OnMain(() => ((IElementController)Screen).Descendants().OfType<Label>().Select(l => l.Text).ToArray());
+
         public static Button ButtonWithText(string strText) =>
             OnMain(() => ((IElementController)Screen).Descendants().OfType<Button>().Single(b => b.Text == strText));
 
@@ -185,6 +190,16 @@ namespace ProofOfDelivery.Tests
                     tTable.Add(tRow);
             });
         }
+
+        /// <summary>
+        /// A pending delivery of the vehicle, dated the given number of days ago.
+        /// </summary>
+        public static PendingDelivery Order(int intID, int intVehicleID, int intDaysAgo = 0) => new PendingDelivery
+        {
+            PendingDeliveryID = intID, WarehouseID = 1, VehicleID = intVehicleID, OrderDate = DateTime.UtcNow.Date.AddDays(-intDaysAgo), Priority = 1,
+            CompanyName = "Company " + intID, DeliveryAddress = "", Instructions = "", OrderNumber = "ORD-" + intID, InvoiceNumber = "INV-" + intID,
+            OrderCartonCount = 1, OrderHookCount = 2, OrderTrayCount = 3, OrderOtherCount = 4,
+        };
 
         /// <summary>
         /// Signs in an employee without a password and picks a new vehicle.
