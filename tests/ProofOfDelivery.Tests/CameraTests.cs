@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Android.Content;
 using Android.Stub;
 using StbImageWriteSharp;
 using Xamarin.Forms;
@@ -13,7 +12,6 @@ using com.valtatia.ProofOfDelivery;
 using com.valtatia.ProofOfDelivery.CustomControls;
 using com.valtatia.ProofOfDelivery.Database;
 using com.valtatia.ProofOfDelivery.DeviceSpecific;
-using com.valtatia.ProofOfDelivery.Droid;
 using com.valtatia.ProofOfDelivery.Models;
 using com.valtatia.ProofOfDelivery.Sync;
 using com.valtatia.ProofOfDelivery.Views;
@@ -47,23 +45,19 @@ namespace ProofOfDelivery.Tests
             Driver.SignedIn();
             Handset.ReportSatellites();
             string strImage = Png(Enumerable.Repeat((byte)200, 16 * 16 * 4).ToArray(), 16, 16);
-            List<SyncManager.SyncStage> lstStages = new List<SyncManager.SyncStage>();
-            SyncManager.SyncStageChanged += lstStages.Add;
             Driver.Tap("Photo");
             Driver.WaitForScreen<GeneralTakePhotoPage>();
             Driver.Type(Driver.Named<Entry>("txtInvoice"), "INV-77");
             Driver.Type(Driver.Named<Entry>("txtCompany"), "Acme Stores");
 
             CameraSees(strImage);
-            Driver.Tap("Take Photo");
+            Driver.UploadReaches(SyncManager.SyncStage.UploadingPhotos, () => Driver.Tap("Take Photo"));
 
             Driver.WaitFor(() => PodDatabase.Photos.Count == 1 && Driver.Screen is GeneralTakePhotoPage);
             Photo pPhoto = Driver.OnMain(() => PodDatabase.Photos[0]);
             Assert.Equal((1, 7, "INV-77", "Acme Stores", 0m, 0m), (pPhoto.EmployeeID, pPhoto.VehicleID, pPhoto.InvoiceNumber, pPhoto.CompanyName, pPhoto.Latitude, pPhoto.Longitude));
             Assert.Equal(File.ReadAllBytes(strImage), pPhoto.ImageData);
             Assert.True(DateTime.UtcNow - pPhoto.TimestampUTC < TimeSpan.FromMinutes(1));
-            Driver.WaitFor(() => lstStages.Contains(SyncManager.SyncStage.UploadingPhotos));
-            SyncManager.SyncStageChanged -= lstStages.Add;
 
             CameraSees(null);
             Driver.OnMain(Driver.Appeared.Clear);
@@ -100,7 +94,7 @@ namespace ProofOfDelivery.Tests
             HardwareScanner.BarcodeScannedEventHandler ehScan = strBarcode => lstScans.Add((strBarcode, Device.IsInvokeRequired));
             HardwareScanner.BarcodeScanned += ehScan;
 
-            Handset.SendBroadcast(new Intent(ScannerReceiver.ACTION_SCAN).PutExtra(ScannerReceiver.EXTRA_BARCODE, "INV-1002"));
+            Driver.Scan("INV-1002");
 
             Driver.WaitFor(() => lstScans.Count == 1);
             HardwareScanner.BarcodeScanned -= ehScan;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Android.Content;
 using Android.Stub;
 using SignaturePad.Forms;
 using Xamarin.Forms;
@@ -9,7 +8,6 @@ using Xunit;
 using com.valtatia.ProofOfDelivery;
 using com.valtatia.ProofOfDelivery.CustomControls;
 using com.valtatia.ProofOfDelivery.Database;
-using com.valtatia.ProofOfDelivery.Droid;
 using com.valtatia.ProofOfDelivery.Models;
 using com.valtatia.ProofOfDelivery.Sync;
 using com.valtatia.ProofOfDelivery.ViewModels;
@@ -71,8 +69,8 @@ namespace ProofOfDelivery.Tests
             Driver.WaitFor(() => Driver.Screen is DeliveryStartView && cdDelivery.CompletedDeliveryPhotos.Count == 1);
             CameraTests.CameraSees(null);
             Assert.DoesNotContain("0", Driver.Texts());
-            Handset.SendBroadcast(new Intent(ScannerReceiver.ACTION_SCAN).PutExtra(ScannerReceiver.EXTRA_BARCODE, "ITEM-1"));
-            Handset.SendBroadcast(new Intent(ScannerReceiver.ACTION_SCAN).PutExtra(ScannerReceiver.EXTRA_BARCODE, "ITEM-2"));
+            Driver.Scan("ITEM-1");
+            Driver.Scan("ITEM-2");
             Driver.WaitFor(() => cdDelivery.DeliveredItems.Count == 2);
 
             Driver.Tap("Next");
@@ -97,14 +95,10 @@ namespace ProofOfDelivery.Tests
             Driver.Tap("Next");
             Driver.WaitForScreen<DeliverySignatureView>();
             Assert.Subset(Driver.Texts().ToHashSet(), new HashSet<string> { "Company 3", "INV-3", "ORD-3", "Jo Smith", "2" });
-            List<SyncManager.SyncStage> lstStages = new List<SyncManager.SyncStage>();
-            SyncManager.SyncStageChanged += lstStages.Add;
             Driver.OnMain(() => Driver.Named<SignaturePadView>("spvSignature").Strokes = new[] { new[] { new Point(10, 10), new Point(60, 40), new Point(110, 20) } });
-            Driver.Tap("Accept");
+            Driver.UploadReaches(SyncManager.SyncStage.UploadingCompletedDeliveries, () => Driver.Tap("Accept"));
 
             Driver.WaitForScreen<MainMenuPage>();
-            Driver.WaitFor(() => lstStages.Contains(SyncManager.SyncStage.UploadingCompletedDeliveries));
-            SyncManager.SyncStageChanged -= lstStages.Add;
             Assert.True(Pending(3).Complete);
             Driver.Tap("Delivery");
             Driver.WaitForScreen<DeliveryListView>();

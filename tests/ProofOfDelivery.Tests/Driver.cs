@@ -128,6 +128,31 @@ namespace ProofOfDelivery.Tests
             return lstStages;
         }
 
+        /// <summary>
+        /// Does what asks for an upload and waits for the upload to reach the stage.
+        /// </summary>
+        public static void UploadReaches(SyncManager.SyncStage ssStage, Action aDo)
+        {
+            List<SyncManager.SyncStage> lstStages = new List<SyncManager.SyncStage>();
+            SyncManager.SyncStageChangedEventHandler ehStage = ssChanged => { lock (lstStages) lstStages.Add(ssChanged); };
+            SyncManager.SyncStageChanged += ehStage;
+            try
+            {
+                aDo();
+                WaitFor(() => { lock (lstStages) return lstStages.Contains(ssStage); });
+            }
+            finally
+            {
+                SyncManager.SyncStageChanged -= ehStage;
+            }
+        }
+
+        /// <summary>
+        /// The device's barcode scanner reads the barcode.
+        /// </summary>
+        public static void Scan(string strBarcode) =>
+            Handset.SendBroadcast(new Android.Content.Intent(ScannerReceiver.ACTION_SCAN).PutExtra(ScannerReceiver.EXTRA_BARCODE, strBarcode));
+
         public static T WaitForScreen<T>() where T : Page
         {
             WaitFor(() => Screen is T);

@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
-using Android.Content;
 using Android.Stub;
 using Xamarin.Forms;
 using Xunit;
 using com.valtatia.ProofOfDelivery.CustomControls;
 using com.valtatia.ProofOfDelivery.Database;
-using com.valtatia.ProofOfDelivery.Droid;
 using com.valtatia.ProofOfDelivery.Models;
 using com.valtatia.ProofOfDelivery.Sync;
 using com.valtatia.ProofOfDelivery.ViewModels;
@@ -52,13 +50,9 @@ namespace ProofOfDelivery.Tests
             Press(1, "-");
             Assert.Equal(new[] { 4, 0, 3, 4 }, Shown());
 
-            List<SyncManager.SyncStage> lstStages = new List<SyncManager.SyncStage>();
-            SyncManager.SyncStageChanged += lstStages.Add;
-            Driver.Tap("Save & Close");
+            Driver.UploadReaches(SyncManager.SyncStage.UploadingPendingDeliveryCounts, () => Driver.Tap("Save & Close"));
 
             Driver.WaitForScreen<MainMenuPage>();
-            Driver.WaitFor(() => lstStages.Contains(SyncManager.SyncStage.UploadingPendingDeliveryCounts));
-            SyncManager.SyncStageChanged -= lstStages.Add;
             Driver.Launch();
             Assert.Equal((4, 0, 3, 4, true), Driver.OnMain(() => (Pending(3).OrderHookCount, Pending(3).OrderCartonCount, Pending(3).OrderTrayCount, Pending(3).OrderOtherCount, Pending(3).CountsUpdated)));
             Assert.Equal((2, 1, false), Driver.OnMain(() => (Pending(1).OrderHookCount, Pending(1).OrderCartonCount, Pending(1).CountsUpdated)));
@@ -69,10 +63,10 @@ namespace ProofOfDelivery.Tests
         {
             VehicleLoadingViewModel vlvmModel = Loading();
 
-            Handset.SendBroadcast(new Intent(ScannerReceiver.ACTION_SCAN).PutExtra(ScannerReceiver.EXTRA_BARCODE, "INV-4"));
+            Driver.Scan("INV-4");
             Assert.Null(Driver.OnMain(() => vlvmModel.SelectedDelivery));
 
-            Handset.SendBroadcast(new Intent(ScannerReceiver.ACTION_SCAN).PutExtra(ScannerReceiver.EXTRA_BARCODE, "INV-3"));
+            Driver.Scan("INV-3");
             Driver.WaitFor(() => Driver.Named<ListView>("lvDeliveries").SelectedItem != null);
             Assert.Equal(3, vlvmModel.SelectedDelivery.PendingDelivery.PendingDeliveryID);
             Assert.Equal(new[] { 2, 1, 3, 4 }, Shown());

@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Android.Content;
 using Android.Stub;
 using SignaturePad.Forms;
 using Xamarin.Forms;
 using Xunit;
 using com.valtatia.ProofOfDelivery.CustomControls;
 using com.valtatia.ProofOfDelivery.Database;
-using com.valtatia.ProofOfDelivery.Droid;
 using com.valtatia.ProofOfDelivery.Models;
 using com.valtatia.ProofOfDelivery.Sync;
 using com.valtatia.ProofOfDelivery.Views;
@@ -50,7 +48,7 @@ namespace ProofOfDelivery.Tests
             CameraTests.CameraSees(CameraTests.BarcodeImage("R-100"));
             Driver.Tap("Scan with Camera");
             Driver.WaitFor(() => riReturn.ReturnedItems.Count == 1 && Driver.Screen is ReturnItemsPage);
-            Handset.SendBroadcast(new Intent(ScannerReceiver.ACTION_SCAN).PutExtra(ScannerReceiver.EXTRA_BARCODE, "R-200"));
+            Driver.Scan("R-200");
             Driver.WaitFor(() => riReturn.ReturnedItems.Count == 2);
 
             Driver.Tap("Next");
@@ -69,14 +67,10 @@ namespace ProofOfDelivery.Tests
             Assert.Subset(Driver.Texts().ToHashSet(), new HashSet<string> { "INV-55", "Corner Grocer", "2" });
             Driver.Tap("Accept");
             Assert.Empty(Driver.OnMain(() => PodDatabase.ReturnedItems.ToList()));
-            List<SyncManager.SyncStage> lstStages = new List<SyncManager.SyncStage>();
-            SyncManager.SyncStageChanged += lstStages.Add;
             Driver.OnMain(() => Driver.Named<SignaturePadView>("spvSignature").Strokes = new[] { new[] { new Point(5, 5), new Point(80, 30) } });
-            Driver.Tap("Accept");
+            Driver.UploadReaches(SyncManager.SyncStage.UploadingReturnedItems, () => Driver.Tap("Accept"));
 
             Driver.WaitForScreen<MainMenuPage>();
-            Driver.WaitFor(() => lstStages.Contains(SyncManager.SyncStage.UploadingReturnedItems));
-            SyncManager.SyncStageChanged -= lstStages.Add;
             Driver.Launch();
             ReturnedItem riStored = Driver.OnMain(() => PodDatabase.ReturnedItems.Single());
             Assert.Equal((1, 7, 2, "INV-55", "Corner Grocer", "Damaged in transit", 2, 0, 1), (riStored.EmployeeID, riStored.VehicleID, riStored.WarehouseID,
