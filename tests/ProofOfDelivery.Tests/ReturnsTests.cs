@@ -83,6 +83,24 @@ namespace ProofOfDelivery.Tests
         }
 
         [Fact]
+        public void APickerBoundBeforeItHasItemsWritesThePickedWarehouseBack()
+        {
+            Warehouse[] awhWarehouses = { new Warehouse { WarehouseID = 1, Name = "North Depot" }, new Warehouse { WarehouseID = 2, Name = "Riverside Depot" } };
+            ReturnedItem riReturn = new ReturnedItem { WarehouseID = 2 };
+            IDPicker pWarehouse = Driver.OnMain(() =>
+            {
+                IDPicker pPicker = new IDPicker { DataObjectType = typeof(Warehouse), ItemIDField = "WarehouseID" };
+                pPicker.SetBinding(IDPicker.SelectedIDProperty, "WarehouseID");
+                pPicker.BindingContext = riReturn;
+                pPicker.ItemsSource = awhWarehouses;
+                pPicker.SelectedIndex = 0;
+                return pPicker;
+            });
+
+            Assert.Equal((1, 1), (pWarehouse.SelectedID, riReturn.WarehouseID));
+        }
+
+        [Fact]
         public void AnInvalidReturnedCountDisablesNext()
         {
             StartReturn();

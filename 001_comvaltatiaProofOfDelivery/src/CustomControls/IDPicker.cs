@@ -40,9 +40,11 @@ namespace com.valtatia.ProofOfDelivery.CustomControls
             }
             set
             {
-                // Uses the first item whose ID equals value; with no match, neither SelectedID nor
-                // SelectedItem changes.
+                // Uses the first item whose ID equals value; with no match, or no items yet, neither
+                // SelectedID nor SelectedItem changes.
                 PropertyInfo pi = DataObjectType.GetProperty(ItemIDField);
+                if (pi == null || ItemsSource == null)
+                    return;
                 foreach (object o in ItemsSource)
                 {
                     if ((int)pi.GetValue(o) == value)

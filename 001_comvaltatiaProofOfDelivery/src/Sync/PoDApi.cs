@@ -753,14 +753,14 @@ namespace com.valtatia.ProofOfDelivery.Sync
             byte[] abytResponse;
 
             var uriBase = new Uri(Environment.GetEnvironmentVariable("POD_API_URL") ?? API_URL);
-            var httpclient = new HttpClient() { BaseAddress = uriBase };
+            using var httpclient = new HttpClient() { BaseAddress = uriBase };
             httpclient.DefaultRequestHeaders.Accept.Add(
                 new MediaTypeWithQualityHeaderValue("application/json"));
             // A send that runs past 60 seconds is cancelled. The catch below reports it as a
             // WebException.
             httpclient.Timeout = TimeSpan.FromSeconds(60D);
 
-            var httpmessage = new HttpRequestMessage(
+            using var httpmessage = new HttpRequestMessage(
                 HttpMethod.Post, uriBase)
             {
                 Content = new ByteArrayContent(abytData)
@@ -770,7 +770,7 @@ namespace com.valtatia.ProofOfDelivery.Sync
             {
                 // The HTTP status code is not inspected. Whatever body comes back is decoded and
                 // judged by its Success field.
-                HttpResponseMessage hrmResponse = await httpclient.SendAsync(httpmessage);
+                using HttpResponseMessage hrmResponse = await httpclient.SendAsync(httpmessage);
                 abytResponse = await hrmResponse.Content.ReadAsByteArrayAsync();
             }
             catch (TaskCanceledException)

@@ -1048,6 +1048,9 @@ namespace com.valtatia.ProofOfDelivery.Sync
             }
             else
             {
+                // The delta positions to go back to if the records can't be applied.
+                int intRemovedLastID = Config.ApiDeltaRemovedPendingDeliveriesLastID;
+                int intUpdatedLastID = Config.ApiDeltaUpdatedPendingDeliveriesLastID;
                 try
                 {
                     SetSyncStage(SyncStage.DownloadingPendingDeliveries);
@@ -1062,6 +1065,8 @@ namespace com.valtatia.ProofOfDelivery.Sync
                 }
                 catch (Exception ex)
                 {
+                    Config.ApiDeltaRemovedPendingDeliveriesLastID = intRemovedLastID;
+                    Config.ApiDeltaUpdatedPendingDeliveriesLastID = intUpdatedLastID;
                 }
             }
         }
@@ -1149,7 +1154,7 @@ namespace com.valtatia.ProofOfDelivery.Sync
 
             Log.Verbose("Online sync: Downloaded " + lstPendingDeliveries.Count + " updated deliveries.");
             // This is stored before the caller has applied the records to the database. If
-            // SyncUpdated then fails, the stored position has already moved past these records.
+            // applying them fails, the caller puts the position back.
             Config.ApiDeltaUpdatedPendingDeliveriesLastID = intLastID;
 
             return lstPendingDeliveries;

@@ -79,8 +79,10 @@ namespace com.valtatia.ProofOfDelivery.Views
                         byte vx2 = 0;
                         foreach (Point point in stroke)
                         {
-                            UInt16 vx = (UInt16)((point.X - boundingBox.X) * scaleFactor + ulx);
-                            UInt16 vy = (UInt16)((point.Y - boundingBox.Y) * scaleFactor + uly);
+                            // A point on or past the pad's top or left edge is left out of the
+                            // bounds, so it is held at 0 rather than wrapping.
+                            UInt16 vx = (UInt16)Math.Max(0, (point.X - boundingBox.X) * scaleFactor + ulx);
+                            UInt16 vy = (UInt16)Math.Max(0, (point.Y - boundingBox.Y) * scaleFactor + uly);
                             bw.Write((byte)(vx & 0xFF));
                             // Each point takes 3 bytes holding 10-bit coordinates (0 to 1023). The
                             // low 8 bits of vx go in byte 0. vx bits 8-9 and the low 6 bits of vy

@@ -40,7 +40,7 @@ namespace com.valtatia.ProofOfDelivery.Views
 
                     m_riReturn.TimestampUTC = DateTime.UtcNow;
                     PodDatabase.ReturnedItems.Add(m_riReturn);
-                    PodDatabase.PendingDeliveries.Save();
+                    PodDatabase.ReturnedItems.Save();
 
                     SyncManager.TriggerUpload();
 
@@ -90,8 +90,10 @@ namespace com.valtatia.ProofOfDelivery.Views
                         int i = 0;
                         foreach (Xamarin.Forms.Point point in stroke)
                         {
-                            UInt16 x = (UInt16)((point.X - rSigBounds.X) * dblScaleFactor + dblXOffset);
-                            UInt16 y = (UInt16)((point.Y - rSigBounds.Y) * dblScaleFactor + dblYOffset);
+                            // A point on or past the pad's top or left edge is left out of the
+                            // bounds, so it is held at 0 rather than wrapping.
+                            UInt16 x = (UInt16)Math.Max(0, (point.X - rSigBounds.X) * dblScaleFactor + dblXOffset);
+                            UInt16 y = (UInt16)Math.Max(0, (point.Y - rSigBounds.Y) * dblScaleFactor + dblYOffset);
                             bw.Write((byte)(x & 0xFF));
                             // Each point packs into 3 bytes: x's low 8 bits, then x's top 2 bits
                             // with y's low 6 bits, then y's top 4 bits with a 4-bit flag. So x and

@@ -70,8 +70,8 @@ namespace com.valtatia.ProofOfDelivery.Views
                     Config.ContractorMode = rep.ContractorMode;
 
                     lblStatus.Text = "Provisioning successful";
-                    // Clearing the key fires TextChanged, which disables the button, but the
-                    // finally block re-enables it afterwards.
+                    // Clearing the key fires TextChanged, which disables the button; the finally
+                    // block leaves it so.
                     txtProvisioningKey.Text = string.Empty;
 
                     Populate();
@@ -90,9 +90,8 @@ namespace com.valtatia.ProofOfDelivery.Views
             }
             finally
             {
-                // Re-enabled even after success, when the key box has just been cleared, so the
-                // button can be pressed with an empty key until the text changes again.
-                butAccept.IsEnabled = true;
+                // Re-enabled only while a key is entered, as TextChanged does.
+                butAccept.IsEnabled = !string.IsNullOrEmpty(txtProvisioningKey.Text);
             }
         }
     }

@@ -42,7 +42,8 @@ namespace com.valtatia.ProofOfDelivery.Views {
 				}
                 return;
             }
-            catch (System.Exception) {
+            catch (System.Exception ex) {
+                this.Title = ex.Message;
                 return;
             }
             finally {
