@@ -127,11 +127,17 @@ namespace com.valtatia.ProofOfDelivery.Droid
                 {
                     SendUpdate();
 
-                    // Only the API 24 listener is re-registered here; on older versions location
-                    // requests are made only from Init.
+                    // Each version's listener is registered again as Init registers it.
                     if (ms_gmlListener24 != null)
                     {
                         m_lmLocationManager.RequestLocationUpdates(LocationManager.GpsProvider, 0, 0, ms_gmlListener24);
+                    }
+                    else if (ms_gmlListener23 != null)
+                    {
+                        m_lmLocationManager.RequestLocationUpdates(0, 0, new Criteria
+                        {
+                            Accuracy = Accuracy.Fine
+                        }, ms_gmlListener23, null);
                     }
 
                     ms_blnActive = true;
@@ -144,17 +150,21 @@ namespace com.valtatia.ProofOfDelivery.Droid
         }
 
         /// <summary>
-        /// Repeated calls are ignored while inactive.
+        /// Repeated calls are ignored while inactive; before Init, a Stop cancels a pending Start.
         /// </summary>
         public static void Stop()
         {
-            if (ms_blnActive == true)
+            if (ms_blnActive == true || m_blnShouldStart == true)
             {
                 if (m_lmLocationManager != null)
                 {
                     if (ms_gmlListener24 != null)
                     {
                         m_lmLocationManager.RemoveUpdates(ms_gmlListener24);
+                    }
+                    else if (ms_gmlListener23 != null)
+                    {
+                        m_lmLocationManager.RemoveUpdates(ms_gmlListener23);
                     }
 
                     ms_blnActive = false;

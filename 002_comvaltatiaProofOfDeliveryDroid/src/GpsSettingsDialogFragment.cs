@@ -11,6 +11,11 @@ namespace com.valtatia.ProofOfDelivery.Droid
     {
         private Activity m_aActivity;
 
+        /// <summary>
+        /// Used by Android to restore the dialog; it then takes the fragment's activity.
+        /// </summary>
+        public GpsSettingsDialogFragment() { ; }
+
         public GpsSettingsDialogFragment(Activity aActivity)
         {
             m_aActivity = aActivity;
@@ -18,6 +23,7 @@ namespace com.valtatia.ProofOfDelivery.Droid
 
         public override Dialog OnCreateDialog(Bundle bInstanceState)
         {
+            m_aActivity = m_aActivity ?? Activity;
             AlertDialog.Builder adbBuilder = new AlertDialog.Builder(m_aActivity);
 
             adbBuilder.SetMessage("GPS is not enabled. Open GPS settings?")

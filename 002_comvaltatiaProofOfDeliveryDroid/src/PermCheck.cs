@@ -92,8 +92,9 @@ namespace com.valtatia.ProofOfDelivery.Droid
 
             public void OnReceived(int intRequestCode, string[] astrPermissions, Permission[] apResults)
             {
-                // Results carrying a different code belong to another group and are ignored.
-                if (intRequestCode == m_intRequestIndex)
+                // Results carrying a different code belong to another group and are ignored, as
+                // are the empty ones of an interrupted request, which is then asked again.
+                if (intRequestCode == m_intRequestIndex && apResults.Length > 0)
                 {
                     Received = true;
 
@@ -117,6 +118,26 @@ namespace com.valtatia.ProofOfDelivery.Droid
             public void OnComplete(Activity aActivity)
             {
                 if (Obtained == true) { m_aOnSuccess?.Invoke(aActivity); }
+            }
+
+            /// <summary>
+            /// Denied with no rationale left to show: the user asked not to be asked again, and
+            /// a new request would be denied at once.
+            /// </summary>
+            public bool Refused(Activity aActivity)
+            {
+                if (Received == false || Obtained == true) { return false; }
+
+                foreach (string strPermission in m_astrPermissions)
+                {
+                    if (ContextCompat.CheckSelfPermission(aActivity, strPermission) != Permission.Granted &&
+                        ActivityCompat.ShouldShowRequestPermissionRationale(aActivity, strPermission))
+                    {
+                        return false;
+                    }
+                }
+
+                return true;
             }
         }
 
@@ -185,10 +206,10 @@ namespace com.valtatia.ProofOfDelivery.Droid
                 PermissionsRequest prNew = null;
 
                 // The first group not yet granted is submitted next, including one the user just
-                // denied.
+                // denied, unless the user refused to be asked again.
                 foreach (PermissionsRequest prRequest in ms_lstRequests)
                 {
-                    if (prRequest.Obtained == false)
+                    if (prRequest.Obtained == false && prRequest.Refused(aActivity) == false)
                     {
                         prNew = prRequest;
                         break;
@@ -202,7 +223,7 @@ namespace com.valtatia.ProofOfDelivery.Droid
                 // ~~~ No more to obtain ~~~
                 else
                 {
-                    // Success actions run only once every group is granted.
+                    // Success actions run only for the groups granted, once none is left to ask.
                     foreach (PermissionsRequest prRequest in ms_lstRequests)
                     {
                         prRequest.OnComplete(aActivity);

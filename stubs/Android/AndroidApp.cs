@@ -32,7 +32,12 @@ namespace Android.App
 
     public class Activity : Context
     {
-        public FragmentManager FragmentManager { get; } = new FragmentManager();
+        public Activity()
+        {
+            FragmentManager = new FragmentManager { Activity = this };
+        }
+
+        public FragmentManager FragmentManager { get; }
 
         public Views.Window Window { get; } = new Views.Window();
 
@@ -93,6 +98,7 @@ namespace Android.App
 
     public class FragmentManager : Java.Lang.Object
     {
+        internal Activity Activity { get; set; }
     }
 
     public class Dialog : Java.Lang.Object
@@ -147,6 +153,11 @@ namespace Android.App
 
     public class DialogFragment : Java.Lang.Object
     {
+        /// <summary>
+        /// The activity the fragment is shown in.
+        /// </summary>
+        public Activity Activity { get; private set; }
+
         public virtual Dialog OnCreateDialog(Bundle savedInstanceState)
         {
             return new Dialog();
@@ -157,6 +168,7 @@ namespace Android.App
         /// </summary>
         public void Show(FragmentManager fmManager, string strTag)
         {
+            Activity = fmManager.Activity;
             Handset.Dialog = OnCreateDialog(null) as AlertDialog;
             Console.WriteLine("Dialog: " + Handset.Dialog?.Message + " [" + Handset.Dialog?.PositiveText + "] [" + Handset.Dialog?.NegativeText + "]");
         }

@@ -170,6 +170,16 @@ namespace Android.Stub
             });
         }
 
+        /// <summary>
+        /// The waiting permission request is interrupted; the activity hears empty arrays.
+        /// </summary>
+        public static void InterruptPermissionRequest()
+        {
+            var prRequest = ms_prPending.Value;
+            ms_prPending = null;
+            Looper.MainLooper.Post(() => prRequest.Activity.OnRequestPermissionsResult(prRequest.RequestCode, new string[0], new Permission[0]));
+        }
+
         internal static void RequestPermissions(Activity aActivity, string[] astrPermissions, int intRequestCode)
         {
             ms_prPending = (aActivity, astrPermissions, intRequestCode);

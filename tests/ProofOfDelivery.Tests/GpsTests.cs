@@ -71,6 +71,25 @@ namespace ProofOfDelivery.Tests
         }
 
         [Fact]
+        public void AnInterruptedRequestIsAskedAgainAndOneDeniedForGoodIsNotAndStartsNothing()
+        {
+            Handset.GrantedPermissions.Clear();
+            Handset.PermissionAnswer = null;
+            Handset.GpsEnabled = false;
+
+            Driver.Launch();
+            Handset.InterruptPermissionRequest();
+            Driver.WaitFor(() => Handset.PendingPermissionRequest != null);
+            Assert.Null(Handset.Dialog);
+
+            Handset.AnswerPermissionRequest(Permission.Denied);
+            Driver.OnMain(() => { });
+            Assert.Null(Handset.PendingPermissionRequest);
+            Assert.Null(Handset.Snackbar);
+            Assert.Null(Handset.Dialog);
+        }
+
+        [Fact]
         public void WithLocationAlreadyAllowedPositioningStartsWithTheApp()
         {
             Handset.PermissionAnswer = null;
