@@ -25,7 +25,7 @@ namespace com.valtatia.ProofOfDelivery.Droid
         public delegate void OnGpsUpdatedEventHandler(bool blnValid, double dblLongitude, double dblLatitude);
         public static event OnGpsUpdatedEventHandler OnGpsUpdated;
 
-        private static LocationManager              m_lmLocationManager = null;
+        private static LocationManager              ms_lmLocationManager = null;
         private static GpsManagerListener24         ms_gmlListener24    = null;
         private static GpsManagerListener23         ms_gmlListener23    = null;
         private static Activity                     ms_aActivity        = null;
@@ -33,7 +33,7 @@ namespace com.valtatia.ProofOfDelivery.Droid
         /// Records a Start or Stop that arrived before Init created the location manager, so Init
         /// can begin updates then.
         /// </summary>
-        private static bool                         m_blnShouldStart    = false;
+        private static bool                         ms_blnShouldStart   = false;
         private static bool                         ms_blnActive        = false;
         private static bool                         ms_blnValid         = false;
         private static double                       ms_dblLongitude     = 0.0;
@@ -54,7 +54,7 @@ namespace com.valtatia.ProofOfDelivery.Droid
         /// </summary>
         public static bool GpsEnabled
         {
-            get => m_lmLocationManager != null ? m_lmLocationManager.IsProviderEnabled(LocationManager.GpsProvider) : false;
+            get => ms_lmLocationManager != null ? ms_lmLocationManager.IsProviderEnabled(LocationManager.GpsProvider) : false;
         }
 
         /// <summary>
@@ -65,7 +65,7 @@ namespace com.valtatia.ProofOfDelivery.Droid
         {
             ms_aActivity = aActivity;
 #pragma warning disable CS0618 // Type or member is obsolete
-            m_lmLocationManager = Application.Context.GetSystemService(Context.LocationService) as LocationManager;
+            ms_lmLocationManager = Application.Context.GetSystemService(Context.LocationService) as LocationManager;
             
             // API 24 and later use the GNSS callback; older versions fall back to the deprecated
             // GPS status listener.
@@ -73,28 +73,28 @@ namespace com.valtatia.ProofOfDelivery.Droid
             {
                 ms_gmlListener24 = new GpsManagerListener24();
 
-                m_lmLocationManager.RegisterGnssStatusCallback(ms_gmlListener24);
+                ms_lmLocationManager.RegisterGnssStatusCallback(ms_gmlListener24);
 
-                if (m_blnShouldStart)
+                if (ms_blnShouldStart)
                 {
                     // Subscribers get the current state right away, before any position arrives.
                     SendUpdate();
-                    m_lmLocationManager.RequestLocationUpdates(LocationManager.GpsProvider, 0, 0, ms_gmlListener24);
+                    ms_lmLocationManager.RequestLocationUpdates(LocationManager.GpsProvider, 0, 0, ms_gmlListener24);
                     ms_blnActive = true;
                 }
             }
             else
             {
-                ms_gmlListener23 = new GpsManagerListener23(m_lmLocationManager);
+                ms_gmlListener23 = new GpsManagerListener23(ms_lmLocationManager);
 
-                m_lmLocationManager.AddGpsStatusListener(ms_gmlListener23);
+                ms_lmLocationManager.AddGpsStatusListener(ms_gmlListener23);
 
-                if (m_blnShouldStart)
+                if (ms_blnShouldStart)
                 {
                     SendUpdate();
                     // The older path asks for any provider meeting fine accuracy rather than
                     // naming the GPS provider.
-                    m_lmLocationManager.RequestLocationUpdates(0, 0, new Criteria
+                    ms_lmLocationManager.RequestLocationUpdates(0, 0, new Criteria
                     {
                         Accuracy = Accuracy.Fine
                     }, ms_gmlListener23, null);
@@ -123,18 +123,18 @@ namespace com.valtatia.ProofOfDelivery.Droid
         {
             if (ms_blnActive == false)
             {
-                if (m_lmLocationManager != null)
+                if (ms_lmLocationManager != null)
                 {
                     SendUpdate();
 
                     // Each version's listener is registered again as Init registers it.
                     if (ms_gmlListener24 != null)
                     {
-                        m_lmLocationManager.RequestLocationUpdates(LocationManager.GpsProvider, 0, 0, ms_gmlListener24);
+                        ms_lmLocationManager.RequestLocationUpdates(LocationManager.GpsProvider, 0, 0, ms_gmlListener24);
                     }
                     else if (ms_gmlListener23 != null)
                     {
-                        m_lmLocationManager.RequestLocationUpdates(0, 0, new Criteria
+                        ms_lmLocationManager.RequestLocationUpdates(0, 0, new Criteria
                         {
                             Accuracy = Accuracy.Fine
                         }, ms_gmlListener23, null);
@@ -144,7 +144,7 @@ namespace com.valtatia.ProofOfDelivery.Droid
                 }
                 else
                 {
-                    m_blnShouldStart = true;
+                    ms_blnShouldStart = true;
                 }
             }
         }
@@ -154,24 +154,24 @@ namespace com.valtatia.ProofOfDelivery.Droid
         /// </summary>
         public static void Stop()
         {
-            if (ms_blnActive == true || m_blnShouldStart == true)
+            if (ms_blnActive == true || ms_blnShouldStart == true)
             {
-                if (m_lmLocationManager != null)
+                if (ms_lmLocationManager != null)
                 {
                     if (ms_gmlListener24 != null)
                     {
-                        m_lmLocationManager.RemoveUpdates(ms_gmlListener24);
+                        ms_lmLocationManager.RemoveUpdates(ms_gmlListener24);
                     }
                     else if (ms_gmlListener23 != null)
                     {
-                        m_lmLocationManager.RemoveUpdates(ms_gmlListener23);
+                        ms_lmLocationManager.RemoveUpdates(ms_gmlListener23);
                     }
 
                     ms_blnActive = false;
                 }
                 else
                 {
-                    m_blnShouldStart = false;
+                    ms_blnShouldStart = false;
                 }
             }
         }

@@ -147,7 +147,7 @@ namespace com.valtatia.ProofOfDelivery.Droid
         /// </summary>
         private static int ms_intCurrentRequestIndex = 101;
 
-        private static Action<Activity> m_aOnComplete;
+        private static Action<Activity> ms_aOnComplete;
 
         public static bool HasPermissions(params string[] astrPermissions)
         {
@@ -179,7 +179,7 @@ namespace com.valtatia.ProofOfDelivery.Droid
         {
             PermissionsRequest prRequest = null;
 
-            m_aOnComplete = aOnComplete;
+            ms_aOnComplete = aOnComplete;
 
             lock (ms_objSyncRoot)
             {
@@ -229,7 +229,7 @@ namespace com.valtatia.ProofOfDelivery.Droid
                         prRequest.OnComplete(aActivity);
                     }
                     
-                    m_aOnComplete?.Invoke(aActivity);
+                    ms_aOnComplete?.Invoke(aActivity);
                 }
             }
         }

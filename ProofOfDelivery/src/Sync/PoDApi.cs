@@ -29,7 +29,7 @@ namespace com.valtatia.ProofOfDelivery.Sync
         /// An arbitrary sequence of bytes added to the hash as a sort of invisible
         /// password. Placeholder value; must match the server's salt.
         /// </summary>
-        private static readonly byte[] m_abytSalt = new byte[]
+        private static readonly byte[] ms_abytSalt = new byte[]
         {
             0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00,
         };
@@ -255,9 +255,9 @@ namespace com.valtatia.ProofOfDelivery.Sync
         /// The server time and the device time are taken as a pair. Both must be set together or
         /// the estimated server time is wrong.
         /// </summary>
-        private static DateTime m_dtServerTimestamp;                        //Server time as measured by the server
-        private static DateTime m_dtSampleTimestamp;                        //Device UTC time when the sample was taken on the device
-        private static bool m_blnTimestampValid;
+        private static DateTime ms_dtServerTimestamp;                       //Server time as measured by the server
+        private static DateTime ms_dtSampleTimestamp;                       //Device UTC time when the sample was taken on the device
+        private static bool ms_blnTimestampValid;
         public static int CurrentUpdateID { get; private set; }
 
         /// <summary>
@@ -266,7 +266,7 @@ namespace com.valtatia.ProofOfDelivery.Sync
         /// </summary>
         public static void ResyncCrypto()
         {
-            m_blnTimestampValid = false;
+            ms_blnTimestampValid = false;
         }
 
         /// <summary>
@@ -663,31 +663,31 @@ namespace com.valtatia.ProofOfDelivery.Sync
                 return string.Empty;
             }
 
-            if (m_blnTimestampValid)
+            if (ms_blnTimestampValid)
             {
                 // The clock sample expires after 30 minutes of device time in either direction. A
                 // device clock moved backwards also counts, so a fresh server time is fetched.
-                if (Abs((DateTime.UtcNow - m_dtSampleTimestamp).TotalSeconds) >= 30D * 60D)
+                if (Abs((DateTime.UtcNow - ms_dtSampleTimestamp).TotalSeconds) >= 30D * 60D)
                 {
-                    m_blnTimestampValid = false;
+                    ms_blnTimestampValid = false;
                 }
             }
 
-            if (!m_blnTimestampValid)
+            if (!ms_blnTimestampValid)
             {
                 // This request goes out unsigned because GetTimeDate needs no key. That is what
                 // keeps this method from calling itself.
-                m_dtServerTimestamp = (await Execute<DateTime>(new JsonRequest("GetTimeDate"))).Result;
-                m_dtSampleTimestamp = DateTime.UtcNow;
+                ms_dtServerTimestamp = (await Execute<DateTime>(new JsonRequest("GetTimeDate"))).Result;
+                ms_dtSampleTimestamp = DateTime.UtcNow;
 
-                m_blnTimestampValid = true;
+                ms_blnTimestampValid = true;
             }
 
             // The server clock is estimated from one sample and the local clock's elapsed time.
             // For example, if the server said 10:00:00 when the device read 09:58:00 UTC, then at
             // device 10:03:00 this gives 10:05:00. The estimate is only as good as the device
             // clock's drift since the sample.
-            DateTime dtServerUtc = m_dtServerTimestamp + (DateTime.UtcNow - m_dtSampleTimestamp);
+            DateTime dtServerUtc = ms_dtServerTimestamp + (DateTime.UtcNow - ms_dtSampleTimestamp);
             // This counts whole 30-second steps of server time, which is Ticks / 300,000,000.
             // Times from 12:00:00.0 to 12:00:29.9 give the same step, and 12:00:30.0 starts the
             // next one. So a key goes stale within at most 30 seconds. BitConverter writes the
@@ -697,10 +697,10 @@ namespace com.valtatia.ProofOfDelivery.Sync
 
             // The hash input is password bytes, then salt, then step bytes, in that order.
             // Changing the order or the encoding changes every key.
-            byte[] abytSource = new byte[abytPassword.Length + m_abytSalt.Length + abytDate.Length];
+            byte[] abytSource = new byte[abytPassword.Length + ms_abytSalt.Length + abytDate.Length];
             Array.Copy(abytPassword, 0, abytSource, 0, abytPassword.Length);
-            Array.Copy(m_abytSalt, 0, abytSource, abytPassword.Length, m_abytSalt.Length);
-            Array.Copy(abytDate, 0, abytSource, abytPassword.Length + m_abytSalt.Length, abytDate.Length);
+            Array.Copy(ms_abytSalt, 0, abytSource, abytPassword.Length, ms_abytSalt.Length);
+            Array.Copy(abytDate, 0, abytSource, abytPassword.Length + ms_abytSalt.Length, abytDate.Length);
 
             byte[] abytHashed;
             using (var sha1 = new SHA1CryptoServiceProvider())

@@ -39,16 +39,16 @@ namespace com.valtatia.ProofOfDelivery.Sync
         #region Events and Member Properties
         public delegate void SyncStageChangedEventHandler(SyncStage ssStage);
         public static event SyncStageChangedEventHandler SyncStageChanged;
-        private static SyncStage m_ssCurrentStage = SyncStage.Idle;
-        private static object m_objSyncRoot = new object();
+        private static SyncStage ms_ssCurrentStage = SyncStage.Idle;
+        private static object ms_objSyncRoot = new object();
 
         public static SyncStage CurrentStage
         {
             get
             {
-                lock (m_objSyncRoot)
+                lock (ms_objSyncRoot)
                 {
-                    return m_ssCurrentStage;
+                    return ms_ssCurrentStage;
                 }
             }
         }
@@ -64,10 +64,10 @@ namespace com.valtatia.ProofOfDelivery.Sync
         private static System.Threading.Timer ms_tSyncTimer;
         private static System.Threading.Timer ms_tGpsTimer;
 
-        private static DateTime m_dtLastGpsSampleUTC;
-        private static DateTime m_dtLastGpsUploadUTC;
+        private static DateTime ms_dtLastGpsSampleUTC;
+        private static DateTime ms_dtLastGpsUploadUTC;
 
-        private static SemaphoreSlim m_ssSync;
+        private static SemaphoreSlim ms_ssSync;
         #endregion
 
         #region Public Methods
@@ -81,7 +81,7 @@ namespace com.valtatia.ProofOfDelivery.Sync
             {
                 Log.Info("Online sync: initializing");
 
-                m_ssSync = new SemaphoreSlim(1);
+                ms_ssSync = new SemaphoreSlim(1);
 
                 // On first sync, set up triggers to always do a complete sync first.
                 if (Config.DeltaSyncLastDate == DateTime.MinValue)
@@ -118,8 +118,8 @@ namespace com.valtatia.ProofOfDelivery.Sync
                 ThreadPool.QueueUserWorkItem((state) => { SyncThread(); });
 
                 // Set the last GPS sample/upload date to now.
-                m_dtLastGpsSampleUTC = DateTime.UtcNow;
-                m_dtLastGpsUploadUTC = DateTime.UtcNow;
+                ms_dtLastGpsSampleUTC = DateTime.UtcNow;
+                ms_dtLastGpsUploadUTC = DateTime.UtcNow;
 
                 // Create the timers.
                 ms_tSyncTimer = new System.Threading.Timer(SyncTimerProc, null, TimeSpan.FromSeconds(TIMER_SECONDS), TimeSpan.FromSeconds(TIMER_SECONDS));
@@ -242,13 +242,13 @@ namespace com.valtatia.ProofOfDelivery.Sync
                 if (Config.ApiKey != null && Config.ApiKey.Length > 0)
                 {
                     // Sample GPS at the sampling interval.
-                    if (m_dtLastGpsSampleUTC + TimeSpan.FromSeconds(Config.GpsSampleInterval) <= DateTime.UtcNow)
+                    if (ms_dtLastGpsSampleUTC + TimeSpan.FromSeconds(Config.GpsSampleInterval) <= DateTime.UtcNow)
                     {
                         // Get GPS co-ordinates from the device.
                         GpsCoords gcCoords = Droid.GpsManager.GetLocation();
 
                         // Increment the last sample time.
-                        m_dtLastGpsSampleUTC += TimeSpan.FromSeconds(Config.GpsSampleInterval);
+                        ms_dtLastGpsSampleUTC += TimeSpan.FromSeconds(Config.GpsSampleInterval);
 
                         // Save it to the database
                         Device.BeginInvokeOnMainThread(() =>
@@ -271,10 +271,10 @@ namespace com.valtatia.ProofOfDelivery.Sync
                     }
 
                     // Trigger an upload at the upload interval.
-                    if (m_dtLastGpsUploadUTC + TimeSpan.FromSeconds(Config.GpsUploadInterval) <= DateTime.UtcNow)
+                    if (ms_dtLastGpsUploadUTC + TimeSpan.FromSeconds(Config.GpsUploadInterval) <= DateTime.UtcNow)
                     {
                         // Increment the last upload time.
-                        m_dtLastGpsUploadUTC += TimeSpan.FromSeconds(Config.GpsUploadInterval);
+                        ms_dtLastGpsUploadUTC += TimeSpan.FromSeconds(Config.GpsUploadInterval);
 
                         Log.Info("Online sync: GPS timer - upload requested");
                         ms_areTriggerGpsUpload.Set();
@@ -341,9 +341,9 @@ namespace com.valtatia.ProofOfDelivery.Sync
         /// </summary>
         private static void SetSyncStage(SyncStage ssStage)
         {
-            lock (m_objSyncRoot)
+            lock (ms_objSyncRoot)
             {
-                m_ssCurrentStage = ssStage;
+                ms_ssCurrentStage = ssStage;
                 // CurrentStage also takes this lock, so a handler that waits on another thread
                 // reading CurrentStage would deadlock.
                 SyncStageChanged?.Invoke(ssStage);
@@ -401,7 +401,7 @@ namespace com.valtatia.ProofOfDelivery.Sync
             {
                 // The semaphore allows one holder, so only one DoSync runs at a time. The release
                 // in finally runs even when the wait itself throws.
-                await m_ssSync.WaitAsync();
+                await ms_ssSync.WaitAsync();
 
                 switch (intTriggerIndex)
                 {
@@ -493,7 +493,7 @@ namespace com.valtatia.ProofOfDelivery.Sync
             }
             finally
             {
-                m_ssSync.Release();    // Release the semaphore.
+                ms_ssSync.Release();    // Release the semaphore.
             }
         }
 
