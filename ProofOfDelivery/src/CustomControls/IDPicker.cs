@@ -17,12 +17,12 @@ namespace com.valtatia.ProofOfDelivery.CustomControls
         
         public static void SelectedIDValueChanged (BindableObject boBindable, object objOldValue, object objNewValue)
         {
-            IDPicker ID;
-            if ((ID = boBindable as IDPicker) != null)
+            IDPicker ipPicker;
+            if ((ipPicker = boBindable as IDPicker) != null)
             {
                 // Sends a value pushed from the binding through the setter so the matching item is
                 // selected too.
-                ID.SelectedID = (int)objNewValue;
+                ipPicker.SelectedID = (int)objNewValue;
             }
         }
         #endregion

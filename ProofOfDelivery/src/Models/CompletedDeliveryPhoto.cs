@@ -45,9 +45,9 @@ namespace com.valtatia.ProofOfDelivery.Models
         /// <summary>
         /// Unlike the other constructor, this one leaves TimestampUTC at DateTime's default value.
         /// </summary>
-        public CompletedDeliveryPhoto(byte[] abytPhoto, decimal dedLatitude, decimal decLongitude)
+        public CompletedDeliveryPhoto(byte[] abytPhoto, decimal decLatitude, decimal decLongitude)
         {
-            m_decLatitude = dedLatitude;
+            m_decLatitude = decLatitude;
             m_decLongitude = decLongitude;
             m_abytImageData = abytPhoto;
         }

@@ -25,11 +25,11 @@ namespace com.valtatia.ProofOfDelivery.Models
             // A new random salt of 16 bytes is made for each employee, so two employees with the
             // same password end up with different hashes.
             byte[] abytSalt = Security.GenerateSalt(16);
-            byte[] abyHash = Security.GeneratePasswordHash(strPassword, abytSalt);
+            byte[] abytHash = Security.GeneratePasswordHash(strPassword, abytSalt);
 
             m_intEmployeeID = intEmployeeID;
             m_strName = strName;
-            m_abytPasswordHash = abyHash;
+            m_abytPasswordHash = abytHash;
             m_abytPasswordSalt = abytSalt;
         }
 

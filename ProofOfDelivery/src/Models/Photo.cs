@@ -22,10 +22,10 @@ namespace com.valtatia.ProofOfDelivery.Models
         /// Stamps the photo with the current UTC time when the object is built, not when the
         /// picture was taken. It keeps the image byte array that is passed in, without copying it.
         /// </summary>
-        public Photo(int intEmployeeID, int intvehicleID, GpsCoords gcCoords, byte[] abytImageData)
+        public Photo(int intEmployeeID, int intVehicleID, GpsCoords gcCoords, byte[] abytImageData)
         {
             m_intEmployeeID = intEmployeeID;
-            m_intVehicleID = intvehicleID;
+            m_intVehicleID = intVehicleID;
             m_dtTimestampUTC = DateTime.UtcNow;
             m_abytImageData = abytImageData;
 

@@ -615,11 +615,11 @@ namespace com.valtatia.ProofOfDelivery.Sync
             await Execute(new JsonRequestReturnedItemPhoto("UploadReturnPhoto", strApiKey, strTemporalKey, ripPhoto));
         }
 
-        public static async Task UploadPhoto(Photo rPhoto)
+        public static async Task UploadPhoto(Photo pPhoto)
         {
             string strApiKey = Config.ApiKey;
             string strTemporalKey = await GetTemporalKey();
-            await Execute(new JsonRequestPhoto("UploadPhoto", strApiKey, strTemporalKey, rPhoto));
+            await Execute(new JsonRequestPhoto("UploadPhoto", strApiKey, strTemporalKey, pPhoto));
         }
 
         /// <summary>

@@ -1093,13 +1093,13 @@ namespace com.valtatia.ProofOfDelivery.Sync
 
             // Get the first batch
             Log.Verbose("Online sync: Getting first batch");
-            List<PendingDelivery> pdRecords = await PoDApi.GetFullDownloadStart();
-            lstPendingDeliveries.AddRange(pdRecords);
+            List<PendingDelivery> lstBatch = await PoDApi.GetFullDownloadStart();
+            lstPendingDeliveries.AddRange(lstBatch);
 
             // Use the orderdate of the last deleivery retrieved for the next query
-            while (pdRecords.Count > 0)
+            while (lstBatch.Count > 0)
             {
-                pdRecords.ForEach((item) =>
+                lstBatch.ForEach((item) =>
                 {
                     // The next batch starts from the latest OrderDate seen so far, not from the
                     // last record in the list, so the loop does not depend on the order the server
@@ -1112,8 +1112,8 @@ namespace com.valtatia.ProofOfDelivery.Sync
 
                 // Get the next batch
                 Log.Verbose("Online sync: Getting next batch starting at " + dtLastReceivedDate.ToString("yyyy/MM/dd HH:mm:ss"));
-                pdRecords = await PoDApi.GetFullDownloadContinue(dtLastReceivedDate);
-                lstPendingDeliveries.AddRange(pdRecords);
+                lstBatch = await PoDApi.GetFullDownloadContinue(dtLastReceivedDate);
+                lstPendingDeliveries.AddRange(lstBatch);
             }
 
             // The delta positions are stored only after every batch has arrived. If a batch
@@ -1177,11 +1177,11 @@ namespace com.valtatia.ProofOfDelivery.Sync
                 int intLimit = Math.Min(DOWNLOAD_LIMIT, (intCount - intOffset));
                 Log.Verbose("Online sync: Downloading removed deliveries (" + (intOffset + 1) + " to " + (intOffset + intLimit) + " of " + intCount + ")");
 
-                PoDApi.DeltaRecords<int> pdDeltaUpdates = await PoDApi.GetRemovedPendingDeliveriesDelta(intLastID, intLimit);
-                lstDeletedIDs.AddRange(pdDeltaUpdates.Records);
+                PoDApi.DeltaRecords<int> pdDeltaRemovals = await PoDApi.GetRemovedPendingDeliveriesDelta(intLastID, intLimit);
+                lstDeletedIDs.AddRange(pdDeltaRemovals.Records);
 
                 // increment the last delta update ID, and the offset
-                intLastID = pdDeltaUpdates.LastID;
+                intLastID = pdDeltaRemovals.LastID;
                 intOffset += intLimit;
             }
 

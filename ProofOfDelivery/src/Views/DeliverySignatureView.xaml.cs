@@ -76,7 +76,7 @@ namespace com.valtatia.ProofOfDelivery.Views
                     {
                         // The flag is 0 only on a stroke's first point, which marks where a new
                         // stroke starts.
-                        byte vx2 = 0;
+                        byte strokeFlag = 0;
                         foreach (Point point in stroke)
                         {
                             // A point on or past the pad's top or left edge is left out of the
@@ -89,8 +89,8 @@ namespace com.valtatia.ProofOfDelivery.Views
                             // go in byte 1. Byte 2 holds vy bits 6-9 plus a flag nibble. For
                             // example, vx=300 and vy=100 give 0x2C, 0x91, then 0x01 or 0x11.
                             bw.Write((byte)(((vx >> 8) & 0x03) | ((vy & 0x3F) << 2)));
-                            bw.Write((byte)(((vy >> 6) & 0x0F) | ((vx2 & 0x0F) << 4)));
-                            vx2 = 1;
+                            bw.Write((byte)(((vy >> 6) & 0x0F) | ((strokeFlag & 0x0F) << 4)));
+                            strokeFlag = 1;
                         }
                     }
                 }
@@ -106,10 +106,10 @@ namespace com.valtatia.ProofOfDelivery.Views
         {
             //Go throught the Points collection to determine bounding box dimensions
             double l = 0, r = 0, t = 0, b = 0;
-            bool firstPoint = false;
+            bool firstPointSeen = false;
             foreach (Point point in spvSignature.Points)
             {
-                if (firstPoint)
+                if (firstPointSeen)
                 {
                     if (point.X > 0 && point.Y > 0)
                     {
@@ -125,7 +125,7 @@ namespace com.valtatia.ProofOfDelivery.Views
                     // real point rather than zero.
                     l = r = point.X;
                     t = b = point.Y;
-                    firstPoint = true;
+                    firstPointSeen = true;
                 }
             }
 

@@ -87,7 +87,7 @@ namespace com.valtatia.ProofOfDelivery.Views
                     bw.Write((UInt16)intHeight);
                     foreach (IEnumerable<Xamarin.Forms.Point> stroke in strokes)
                     {
-                        int i = 0;
+                        int intStrokeFlag = 0;
                         foreach (Xamarin.Forms.Point point in stroke)
                         {
                             // A point on or past the pad's top or left edge is left out of the
@@ -101,8 +101,8 @@ namespace com.valtatia.ProofOfDelivery.Views
                             bw.Write((byte)((x >> 8 & 0x03) | (y & 0x3F) << 2));
                             // The flag nibble is 0 for the first point of a stroke and 1 for every
                             // later point, which marks where each stroke starts.
-                            bw.Write((byte)((y >> 6 & 0x0F) | (i & 0x0F) << 4));
-                            i = 1;
+                            bw.Write((byte)((y >> 6 & 0x0F) | (intStrokeFlag & 0x0F) << 4));
+                            intStrokeFlag = 1;
                         }
                     }
                     baSig = ms.ToArray();

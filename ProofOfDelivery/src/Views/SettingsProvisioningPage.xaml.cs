@@ -49,12 +49,12 @@ namespace com.valtatia.ProofOfDelivery.Views
             lblStatus.Text = "Please wait, provisioning device...";
             try
             {
-                var r = await PoDApi.ProvisionDevice(txtProvisioningKey.Text);
-                if (r != null)
+                var dpdProvision = await PoDApi.ProvisionDevice(txtProvisioningKey.Text);
+                if (dpdProvision != null)
                 {
-                    Config.ApiKey = r.ApiKey;
-                    Config.ApiPassword = r.ApiPassword;
-                    Config.DeviceName = r.DeviceName;
+                    Config.ApiKey = dpdProvision.ApiKey;
+                    Config.ApiPassword = dpdProvision.ApiPassword;
+                    Config.DeviceName = dpdProvision.DeviceName;
                     lblStatus.Text = "Provisioning accepted, apply device configuration...";
                     lblDeviceStatus.Text = "Apply Configuration";
                     lblDeviceID.Text = Config.ApiKey;
@@ -62,12 +62,12 @@ namespace com.valtatia.ProofOfDelivery.Views
                     // Runs only after the new credentials are stored, since the config request
                     // depends on them; a failure here leaves the device registered without company
                     // or interval settings.
-                    var rep = await PoDApi.GetDeviceConfig();
-                    Config.DeviceName = rep.DeviceName;
-                    Config.CompanyName = rep.CompanyName;
-                    Config.GpsSampleInterval = rep.GpsSampleInterval;
-                    Config.GpsUploadInterval = rep.GpsUploadInterval;
-                    Config.ContractorMode = rep.ContractorMode;
+                    var dpDevice = await PoDApi.GetDeviceConfig();
+                    Config.DeviceName = dpDevice.DeviceName;
+                    Config.CompanyName = dpDevice.CompanyName;
+                    Config.GpsSampleInterval = dpDevice.GpsSampleInterval;
+                    Config.GpsUploadInterval = dpDevice.GpsUploadInterval;
+                    Config.ContractorMode = dpDevice.ContractorMode;
 
                     lblStatus.Text = "Provisioning successful";
                     // Clearing the key fires TextChanged, which disables the button; the finally
