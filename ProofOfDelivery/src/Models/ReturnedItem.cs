@@ -221,7 +221,7 @@ namespace com.valtatia.ProofOfDelivery.Models
         /// <summary>
         /// In JSON the items go out as a flat array of their barcodes.
         /// </summary>
-        [OneToMany(CascadeOperations = CascadeOperation.All), JsonConverter(typeof(ReturnedtemsConverter))]
+        [OneToMany(CascadeOperations = CascadeOperation.All), JsonConverter(typeof(ReturnedItemsConverter))]
         public ObservableCollection<ReturnedItemItem> ReturnedItems
         {
             get

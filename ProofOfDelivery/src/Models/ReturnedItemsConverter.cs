@@ -9,7 +9,7 @@ namespace com.valtatia.ProofOfDelivery.Models
     /// Writes a returned-items collection as a flat JSON array that holds only the barcodes. For
     /// example, two items become ["A1","B2"].
     /// </summary>
-    public class ReturnedtemsConverter : JsonConverter
+    public class ReturnedItemsConverter : JsonConverter
     {
         public override bool CanConvert(Type objectType)
         {
